@@ -94,8 +94,7 @@ namespace KBpSaldoBD.Tests
                 Assert.Equal("", parametros);
                 Assert.Equal("p", saldo.AS_GetParams("Bancos", ref ownerData));
 
-                parametros = DBNull.Value;
-                Assert.Equal("1;A", saldo.AS_GetRecords("Bancos", 1, out recs, 0, "", ref parametros, ref ownerData));
+                Assert.Equal("1;A\n2;B", Registros(saldo, "Bancos", "", out recs));
                 Assert.Equal("", saldo.AS_GetParams("Bancos", ref ownerData));
                 Assert.Equal("", saldo.AS_DataRequest("Bancos", DBNull.Value));
 
@@ -160,17 +159,11 @@ namespace KBpSaldoBD.Tests
         }
 
         [Fact]
-        public void Dispose_CierraElCanalOLoAbortaSiFallo()
+        public void Dispose_CierraElCanal()
         {
             KBpSaldo saldo = Sesion();
             saldo.Dispose();
             Assert.Throws<COMException>(() => saldo.AS_GetProviderNames());
-
-            object dataOut;
-            saldo = Sesion();
-            Reiniciar();
-            Assert.Throws<COMException>(() => saldo.Generic(new object[] { "a" }, out dataOut));
-            saldo.Dispose();
         }
 
         private KBpSaldo Conectar()

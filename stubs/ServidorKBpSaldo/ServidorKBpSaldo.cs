@@ -62,11 +62,6 @@ namespace ServidorKBpSaldo
             return lista;
         }
 
-        private static IEnumerable<string> Buscar(string ProviderName, string CommandText)
-        {
-            return Proveedor(ProviderName).Where(r => r.Contains(CommandText ?? "")).ToList();
-        }
-
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Console.WriteLine("ProgramLogin " + pDataIN[0]);
@@ -105,7 +100,7 @@ namespace ServidorKBpSaldo
 
             lock (registros)
             {
-                IEnumerable<string> encontrados = Buscar(ProviderName, CommandText);
+                IEnumerable<string> encontrados = Proveedor(ProviderName).Where(r => r.Contains(CommandText ?? "")).ToList();
 
                 if (Count >= 0)
                     encontrados = encontrados.Take(Count);
