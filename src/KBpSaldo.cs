@@ -75,9 +75,10 @@ namespace KBpSaldoBD
         }
 
         /// <summary>
-        /// Forwards an update batch. On a communication error or timeout it reconnects, logs in
-        /// again and retries once; a second failure is not caught here. A null result is turned
-        /// into DBNull so COM callers get a VARIANT of type NULL rather than EMPTY.
+        /// Forwards an update batch. On a communication error it reconnects, logs in again and
+        /// retries once; a second failure is not caught here. On a timeout the server may already
+        /// have applied the batch, so it reconnects but does not send it again. A null result is
+        /// turned into DBNull so COM callers get a VARIANT of type NULL rather than EMPTY.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -107,15 +108,10 @@ namespace KBpSaldoBD
                 else
                     return DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (result != null)
-                    return result;
-                else
-                    return DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -562,9 +558,10 @@ namespace KBpSaldoBD
         }
 
         /// <summary>
-        /// Retries once after a reconnect and a fresh login on a communication error or timeout.
-        /// The cast is repeated inside each catch because the locals from the try block are out of
-        /// scope there.
+        /// Retries once after a reconnect and a fresh login on a communication error. On a timeout
+        /// the server may already have run the statement, so it reconnects but does not run it
+        /// again. The cast is repeated inside the catch because the locals from the try block are
+        /// out of scope there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -597,18 +594,10 @@ namespace KBpSaldoBD
 
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-
-                object[] data_IN = (object[])pDataIN;
-                object[] data_OUT;
-
-                int res = com.EjecutarSQL(data_IN, out data_OUT, out pStError);
-
-                pDataOUT = data_OUT;
-
-                return res;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

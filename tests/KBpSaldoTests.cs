@@ -141,6 +141,7 @@ namespace KBpSaldoBD.Tests
         public void TrasPerderLaSesion_SoloLosMetodosQueLoDicenReconectan()
         {
             using (KBpSaldo registros = Sesion())
+            using (KBpSaldo updates = Sesion())
             using (KBpSaldo sql = Sesion())
             using (KBpSaldo execute = Sesion())
             using (KBpSaldo generic = Sesion())
@@ -152,6 +153,13 @@ namespace KBpSaldoBD.Tests
                 Reiniciar();
 
                 Assert.Equal("1;A", Registros(registros, "Reconexion", "", out recs));
+
+                // Under Mono the first call on the lost session ends in a TimeoutException: a batch or
+                // a statement is then not sent again, and the next call finds the new session.
+                Assert.Throws<COMException>(() => Agregar(updates, "Reconexion", "2;B"));
+                Agregar(updates, "Reconexion", "2;B");
+                Assert.Equal("1;A\n2;B", Registros(registros, "Reconexion", "", out recs));
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
                 Assert.Throws<COMException>(() => execute.AS_Execute("Reconexion", "1", ref parametros, ref ownerData));
                 Assert.Throws<COMException>(() => generic.Generic(new object[] { "a" }, out dataOut));
