@@ -48,18 +48,19 @@ namespace KBpSaldoBD
         /// <summary>
         /// Rebuilds the channel and repeats the last login. It must run before retrying any call,
         /// because a new channel to a service that requires sessions starts with no logged-in
-        /// state. A login result of 1 is raised as a COMException carrying the server's error text.
+        /// state. A login result of 1, or a login that ends in a communication error or timeout (0
+        /// with an error text), is raised as a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !string.IsNullOrEmpty(g_Txterror))
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// Stores the address values first, so a later reconnect can rebuild the channel from them.
-        /// It then replaces the channel without closing the previous one.
+        /// It then replaces the channel and aborts the previous one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -67,7 +68,10 @@ namespace KBpSaldoBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            IKBpSaldoWCF anterior = com;
             com = new KactusDiscovery.ServiceWrapper<IKBpSaldoWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
