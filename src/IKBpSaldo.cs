@@ -14,7 +14,7 @@ namespace KBpSaldoBD
         /// <summary>
         /// Sets the service address, and must be called before any other member.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Returns the service's login code. A return of 1 is treated as a failure by the reconnect
         /// logic.

@@ -29,11 +29,11 @@ namespace KBpSaldoBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// The two values last passed to Set_Appserver, reused to rebuild the channel when it has
+        /// The host and port last passed to Set_Appserver, reused to rebuild the channel when it has
         /// to reconnect.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Fixed inactivity text sent back to COM callers in place of the WCF message when a call
@@ -53,23 +53,23 @@ namespace KBpSaldoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !string.IsNullOrEmpty(g_Txterror))
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Stores the address values first, so a later reconnect can rebuild the channel from them.
+        /// Stores the host and port first, so a later reconnect can rebuild the channel from them.
         /// It then replaces the channel and aborts the previous one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             IKBpSaldoWCF anterior = com;
-            com = new KactusDiscovery.ServiceWrapper<IKBpSaldoWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKBpSaldoWCF>(host, port).Channel;
             if (anterior != null)
                 ((IClientChannel)anterior).Abort();
         }
