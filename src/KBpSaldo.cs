@@ -138,8 +138,7 @@ namespace KBpSaldoBD
 
             object[] Par;
 
-            // The DBNull test is redundant once the array test passes, and it changes nothing.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 Par = (object[])Params;
             else
             {
@@ -513,9 +512,7 @@ namespace KBpSaldoBD
             {
                 object[] data_IN = (object[])pDataIN;
 
-                int res = com.GenerarRMT(data_IN);
-
-                return res;
+                return com.GenerarRMT(data_IN);
             }
             catch (FaultException ex)
             {
